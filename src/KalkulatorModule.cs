@@ -8,7 +8,7 @@ using System.Windows.Forms;
 
 namespace KalkulatorWyborczy
 {
-    public class KalkulatorModule
+    public partial class KalkulatorModule
     {
         /// <summary>
         /// Reads districts and then committees from two JSON files picked in dialogs. The districts
@@ -145,8 +145,6 @@ namespace KalkulatorWyborczy
                 th.Start();
                 th.Join();
 
-                // EPPlus requires a license context to be set before any ExcelPackage is created.
-                ExcelPackage.LicenseContext = LicenseContext.Commercial;
                 listaOkregow = new List<Okreg>();
                 var listaKomitetow = new List<Komitet>();
                 using (var package = new ExcelPackage(new FileInfo(filePath)))

@@ -13,14 +13,65 @@ namespace KalkulatorWyborczy
 {
     public partial class KalkulatorModule
     {
-        public void ZapiszWynikiDoPlikuXLSX(Dictionary<Komitet, Dictionary<Okreg, int>> podzialMandatow)
+        /// <summary>
+        /// Saves an empty workbook with the "Okręgi", "Komitety" and "Wyniki" worksheets that
+        /// PobierzKomitetyIOkregiZPlikuXLSX reads, each with its header row only.
+        /// </summary>
+        public void GenerujSzablonDanychXLSX()
         {
-            // Dodaj następujący kod, aby ustawić licencję:
             try
             {
-                // EPPlus throws when a package is created without a license context, so this has
-                // to be set before the ExcelPackage below.
-                ExcelPackage.LicenseContext = LicenseContext.Commercial;
+                using (ExcelPackage package = new ExcelPackage())
+                {
+                    ExcelWorksheet okregiWorksheet = package.Workbook.Worksheets.Add("Okręgi");
+                    okregiWorksheet.Cells[1, 1].Value = "Numer okręgu";
+                    okregiWorksheet.Cells[1, 2].Value = "Nazwa okręgu";
+                    okregiWorksheet.Cells[1, 3].Value = "Liczba mandatów";
+                    okregiWorksheet.Row(1).Style.Font.Bold = true;
+
+                    ExcelWorksheet komitetyWorksheet = package.Workbook.Worksheets.Add("Komitety");
+                    komitetyWorksheet.Cells[1, 1].Value = "Numer komitetu";
+                    komitetyWorksheet.Cells[1, 2].Value = "Nazwa komitetu";
+                    komitetyWorksheet.Cells[1, 3].Value = "Koalicja (TAK)";
+                    komitetyWorksheet.Cells[1, 4].Value = "Mniejszość narodowa (TAK)";
+                    komitetyWorksheet.Row(1).Style.Font.Bold = true;
+
+                    // Row 1 and column A are labels: the votes of the committee in row r of
+                    // "Komitety" go in column r, those of the district in row d of "Okręgi" in row d.
+                    ExcelWorksheet wynikiWorksheet = package.Workbook.Worksheets.Add("Wyniki");
+                    wynikiWorksheet.Cells[1, 1].Value = "Okręg \\ Komitet";
+                    wynikiWorksheet.Row(1).Style.Font.Bold = true;
+
+                    Thread exportThread = new Thread(() =>
+                    {
+                        using (SaveFileDialog saveFileDialog = new SaveFileDialog())
+                        {
+                            saveFileDialog.InitialDirectory = Environment.GetFolderPath(Environment.SpecialFolder.Personal);
+                            saveFileDialog.Filter = "Excel Files|*.xlsx";
+                            saveFileDialog.FileName = "szablon_danych.xlsx";
+                            saveFileDialog.RestoreDirectory = true;
+
+                            if (saveFileDialog.ShowDialog() == DialogResult.OK)
+                            {
+                                package.SaveAs(new FileInfo(saveFileDialog.FileName));
+                            }
+                        }
+                    });
+                    exportThread.SetApartmentState(ApartmentState.STA);
+                    exportThread.Start();
+                    exportThread.Join();
+                }
+            }
+            catch (Exception ex)
+            {
+                throw ex;
+            }
+        }
+
+        public void ZapiszWynikiDoPlikuXLSX(Dictionary<Komitet, Dictionary<Okreg, int>> podzialMandatow)
+        {
+            try
+            {
 
                 using (ExcelPackage package = new ExcelPackage())
                 {

@@ -1,0 +1,93 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using Xunit;
+
+namespace KalkulatorWyborczy.Tests
+{
+    /// <summary>
+    /// Uruchamia zbudowany KalkulatorWyborczy.exe pod mono tak jak użytkownik i odpowiada na jego
+    /// okna plików przez xdotool.
+    /// </summary>
+    static class Aplikacja
+    {
+        const string OknoPliku = "search --onlyvisible --name \"^(Open|Save As)$\"";
+
+        public static string NowyKatalog()
+        {
+            string katalog = Path.Combine(Path.GetTempPath(), Path.GetRandomFileName());
+            Directory.CreateDirectory(katalog);
+            return katalog;
+        }
+
+        /// <summary>
+        /// Podaje wejście, odpowiada na kolejne okna plików podanymi ścieżkami i zwraca to, co
+        /// program wypisał.
+        /// </summary>
+        public static string Uruchom(string wejscie, params string[] sciezkiDialogow)
+        {
+            var start = new ProcessStartInfo("mono", "KalkulatorWyborczy.exe")
+            {
+                WorkingDirectory = AppDomain.CurrentDomain.BaseDirectory,
+                UseShellExecute = false,
+                RedirectStandardInput = true,
+                RedirectStandardOutput = true,
+                StandardOutputEncoding = Encoding.UTF8
+            };
+            start.EnvironmentVariables["LC_ALL"] = "C.UTF-8";
+            using (var proces = Process.Start(start))
+            {
+                var wyjscie = proces.StandardOutput.ReadToEndAsync();
+                using (var pisarz = new StreamWriter(proces.StandardInput.BaseStream, new UTF8Encoding(false)))
+                {
+                    pisarz.Write(wejscie);
+                }
+                foreach (string sciezka in sciezkiDialogow)
+                {
+                    OdpowiedzDialogowi(sciezka);
+                }
+                bool zakonczony = proces.WaitForExit(60000);
+                if (!zakonczony)
+                {
+                    proces.Kill();
+                }
+                Assert.True(zakonczony, "Program nie zakończył się: " + wyjscie.Result);
+                return wyjscie.Result;
+            }
+        }
+
+        /// <summary>
+        /// Czeka na okno "Open" albo "Save As", wpisuje w nie ścieżkę, zatwierdza Enterem i czeka,
+        /// aż okno zniknie.
+        /// </summary>
+        static void OdpowiedzDialogowi(string sciezka)
+        {
+            string okno = Xdotool(OknoPliku.Replace("search", "search --sync")).Split('\n')[0];
+            Xdotool("windowfocus --sync " + okno);
+            Xdotool("key ctrl+a");
+            Xdotool("type \"" + sciezka + "\"");
+            Xdotool("key Return");
+            for (int i = 0; i < 300 && Xdotool(OknoPliku).Split('\n').Contains(okno); i++)
+            {
+                Thread.Sleep(100);
+            }
+        }
+
+        static string Xdotool(string argumenty)
+        {
+            var start = new ProcessStartInfo("xdotool", argumenty) { UseShellExecute = false, RedirectStandardOutput = true };
+            using (var proces = Process.Start(start))
+            {
+                var wynik = proces.StandardOutput.ReadToEndAsync();
+                if (!proces.WaitForExit(30000))
+                {
+                    proces.Kill();
+                }
+                return wynik.Result.Trim();
+            }
+        }
+    }
+}

@@ -1,0 +1,79 @@
+using OfficeOpenXml;
+using System.IO;
+using System.Linq;
+using Xunit;
+
+namespace KalkulatorWyborczy.Tests
+{
+    /// <summary>
+    /// Każde zadanie z menu, uruchomione tak jak przez użytkownika. Testy z oknami plików są w
+    /// jednej kolekcji, żeby nie działały równocześnie.
+    /// </summary>
+    [Collection("Dialogi")]
+    public class MenuTesty
+    {
+        // Po wyniku: bez zapisu, bez ponownych obliczeń, bez nowych danych, Enter na końcu.
+        const string Koniec = "\n\n\n\n";
+
+        [Fact]
+        public void ReczneWprowadzenie()
+        {
+            string wyjscie = Aplikacja.Uruchom("1\nx\n2\nAlfa\nT\n\nBeta\n\n\n1\nKraków\n5\n6000\n4000\n5\n10\n1\n" + Koniec);
+
+            Assert.Contains("Wystąpił błąd podczas określania liczby komitetów.", wyjscie);
+            Assert.Contains("Alfa: 60.0% (3 mandaty)", wyjscie);
+            Assert.Contains("Beta: 40.0% (2 mandaty)", wyjscie);
+        }
+
+        [Fact]
+        public void BledneDaneWracajaDoWyboruZrodla()
+        {
+            string wyjscie = Aplikacja.Uruchom(
+                "1\n1\nAlfa\n\n\n1\nKraków\n0\n100\n" +
+                "1\n1\nAlfa\n\n\n1\nKraków\n3\n\n" +
+                "1\n1\nAlfa\n\n\n1\nKraków\n3\n0\n" +
+                "1\n1\nAlfa\n\n\n1\nKraków\n3\n100\n\n1\n" + Koniec);
+
+            Assert.Contains("Nie może istnieć okręg, którego liczba mandatów jest równa 0.", wyjscie);
+            Assert.Contains("Nie może istnieć okręg, w którym nie wystartował żaden komitet.", wyjscie);
+            Assert.Contains("Nie może istnieć okręg, w którym suma głosów wynosi 0.", wyjscie);
+            Assert.Equal(4, wyjscie.Split('\n').Count(l => l == "Wybierz sposób pobrania danych do obliczeń"));
+            Assert.Contains("Alfa: 100% (3 mandaty)", wyjscie);
+        }
+
+        [Fact]
+        public void SzablonDanych()
+        {
+            string szablon = Path.Combine(Aplikacja.NowyKatalog(), "szablon.xlsx");
+
+            string wyjscie = Aplikacja.Uruchom("2\nT\n\n\n1\n" + Koniec, szablon, szablon);
+
+            Assert.Contains("Wyniki sumaryczne (0 mandaty):", wyjscie);
+            using (var paczka = new ExcelPackage(new FileInfo(szablon)))
+            {
+                var arkusze = paczka.Workbook.Worksheets;
+                Assert.Equal(new[] { "Okręgi", "Komitety", "Wyniki" }, arkusze.Select(a => a.Name));
+                Assert.Equal(new[] { "Numer okręgu", "Nazwa okręgu", "Liczba mandatów" }, arkusze["Okręgi"].Cells["A1:C1"].Select(c => c.Text));
+                Assert.Equal(new[] { "Numer komitetu", "Nazwa komitetu", "Koalicja (TAK)", "Mniejszość narodowa (TAK)" }, arkusze["Komitety"].Cells["A1:D1"].Select(c => c.Text));
+                Assert.All(arkusze, a => Assert.Equal(1, a.Dimension.End.Row));
+            }
+        }
+
+        [Fact]
+        public void ZapisWynikow()
+        {
+            string plik = Path.Combine(Aplikacja.NowyKatalog(), "wyniki.xlsx");
+
+            Aplikacja.Uruchom("1\n2\nAlfa\n\n\nBeta\n\n\n2\nKraków\n5\n6000\n4000\nTarnów\n4\n2000\n2500\n\n1\nT\n\n\n\n", plik);
+
+            using (var paczka = new ExcelPackage(new FileInfo(plik)))
+            {
+                var mandaty = paczka.Workbook.Worksheets["Podział mandatów"];
+                Assert.Equal("SUMA", mandaty.Cells[4, 2].Text);
+                Assert.Equal(new[] { "9", "5", "4" }, mandaty.Cells["C4:E4"].Select(c => c.Text));
+                var procenty = paczka.Workbook.Worksheets["Wyniki głosowania (%)"];
+                Assert.Equal(new[] { "Tarnów", "44.44", "55.56" }, procenty.Cells["B3:D3"].Select(c => c.Text));
+            }
+        }
+    }
+}
