@@ -567,7 +567,10 @@ namespace KalkulatorWyborczy
                                 break;
                             case "4":
                                 // Metoda 4 podzielenia mandatów i uzyskania wyniku
-                                var ilorazyD21 = komitetyNadProgiemWyborczymDlaTegoOkregu.ToDictionary(x => x, x => ((x.LiczbaGlosowPerOkreg.FirstOrDefault(y => y.Key == okreg.Numer).Value * 2) + 1) / 2);
+                                // Each committee's quota is the district's seats times its votes
+                                // over the votes here of all committees over the threshold.
+                                var sumaGlosowWOkregu = komitetyNadProgiemWyborczymDlaTegoOkregu.Sum(x => x.LiczbaGlosowPerOkreg.FirstOrDefault(y => y.Key == okreg.Numer).Value);
+                                var ilorazyD21 = komitetyNadProgiemWyborczymDlaTegoOkregu.ToDictionary(x => x, x => x.LiczbaGlosowPerOkreg.FirstOrDefault(y => y.Key == okreg.Numer).Value * okreg.LiczbaMandatow / sumaGlosowWOkregu);
 
                                 // This counts down as integer parts are assigned. What is left
                                 // goes to the largest fractional parts.
@@ -577,7 +580,7 @@ namespace KalkulatorWyborczy
                                 // Przydzielenie mandatów według części całkowitej ilorazu
                                 foreach (var komitet in komitetyNadProgiemWyborczymDlaTegoOkregu)
                                 {
-                                    wynik[komitet][okreg] = (int)Math.Floor(ilorazyD21[komitet] * okreg.LiczbaMandatow);
+                                    wynik[komitet][okreg] = (int)Math.Floor(ilorazyD21[komitet]);
 
                                     liczbaMandatowDoPodzialu -= wynik[komitet][okreg];
                                 }

@@ -1,4 +1,5 @@
 using OfficeOpenXml;
+using System;
 using System.IO;
 using System.Linq;
 using Xunit;
@@ -39,6 +40,22 @@ namespace KalkulatorWyborczy.Tests
             Assert.Contains("Nie może istnieć okręg, w którym suma głosów wynosi 0.", wyjscie);
             Assert.Equal(4, wyjscie.Split('\n').Count(l => l == "Wybierz sposób pobrania danych do obliczeń"));
             Assert.Contains("Alfa: 100% (3 mandaty)", wyjscie);
+        }
+
+        [Fact]
+        public void PonowneObliczeniaINoweDane()
+        {
+            string wyjscie = Aplikacja.Uruchom(
+                "1\n4\nA\n\n\nB\n\n\nC\n\n\nD\n\n\n1\nKraków\n7\n5000\n2600\n1500\n900\n\n1\n\nT\n\n4\n\n\nT\n" +
+                "1\n1\nE\n\n\n1\nTarnów\n2\n100\n\n1\n" + Koniec);
+
+            string[] podsumowania = wyjscie.Split(new[] { "Wyniki sumaryczne" }, StringSplitOptions.None).Skip(1).ToArray();
+            Assert.Equal(3, podsumowania.Length);
+            Assert.Contains("A: 50.0% (4 mandaty)", podsumowania[0]);
+            Assert.Contains("D: 9.00% (0 mandaty)", podsumowania[0]);
+            Assert.Contains("A: 50.0% (3 mandaty)", podsumowania[1]);
+            Assert.Contains("D: 9.00% (1 mandaty)", podsumowania[1]);
+            Assert.Contains("E: 100% (2 mandaty)", podsumowania[2]);
         }
 
         [Fact]
