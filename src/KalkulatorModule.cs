@@ -225,9 +225,9 @@ namespace KalkulatorWyborczy
                         var totalKomitetCols = totalKomitetRows;
                         for (int row = 2; row <= totalKomitetRows; row++)
                         {
-                            // The committee row is read only if "Wyniki" has some value in that
-                            // row between columns 2 and 31.
-                            if (!wynikiWorksheet.Cells[row, 2, row, totalKomitetCols].All(x => x.Value == null))
+                            // The committee row is read only if "Wyniki" has some value in the
+                            // committee's own column, rows 2 to totalOkregRows.
+                            if (!wynikiWorksheet.Cells[2, row, totalOkregRows, row].All(x => x.Value == null))
                             {
                                 current_i = i;
                                 // A flag is true only for the exact text "TAK". Anything else,

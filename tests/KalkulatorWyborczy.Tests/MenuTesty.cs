@@ -77,6 +77,28 @@ namespace KalkulatorWyborczy.Tests
         }
 
         [Fact]
+        public void WczytanieZPlikuXLSX()
+        {
+            string plik = Path.Combine(Aplikacja.NowyKatalog(), "dane.xlsx");
+            using (var paczka = new ExcelPackage())
+            {
+                var okregi = paczka.Workbook.Worksheets.Add("Okręgi");
+                okregi.Cells["A2"].LoadFromArrays(new[] { new object[] { 1, "Kraków", 5 }, new object[] { 2, "Tarnów", 4 } });
+                var komitety = paczka.Workbook.Worksheets.Add("Komitety");
+                komitety.Cells["A2"].LoadFromArrays(new[] { new object[] { 1, "Alfa" }, new object[] { 2, "Beta", "TAK" }, new object[] { 3, "Gamma", null, "TAK" } });
+                var wyniki = paczka.Workbook.Worksheets.Add("Wyniki");
+                wyniki.Cells["B2"].LoadFromArrays(new[] { new object[] { 5000, 3000, 1000 }, new object[] { 2000, 2500, 800 } });
+                paczka.SaveAs(new FileInfo(plik));
+            }
+
+            string wyjscie = Aplikacja.Uruchom("2\n\n\n5\n8\n\n1\n" + Koniec, plik);
+
+            Assert.Contains("Alfa: 48.95% (5 mandaty)", wyjscie);
+            Assert.Contains("Beta: 38.46% (4 mandaty)", wyjscie);
+            Assert.Contains("Gamma: 12.59% (0 mandaty)", wyjscie);
+        }
+
+        [Fact]
         public void ZapisWynikow()
         {
             string plik = Path.Combine(Aplikacja.NowyKatalog(), "wyniki.xlsx");
