@@ -23,6 +23,7 @@ namespace KalkulatorWyborczy
                     Console.WriteLine("Wybierz sposób pobrania danych do obliczeń");
                     Console.WriteLine("1 - ręczne wprowadzenie do aplikacji");
                     Console.WriteLine("2 - z pliku .xlsx");
+                    Console.WriteLine("3 - z plików .json");
                     String wybranySposobPobraniaDanych = Console.ReadLine();
                     try
                     {
@@ -40,6 +41,9 @@ namespace KalkulatorWyborczy
                                     klk.GenerujSzablonDanychXLSX();
                                 }
                                 Komitety = klk.PobierzKomitetyIOkregiZPlikuXLSX(ref Okregi);
+                                break;
+                            case "3":
+                                Komitety = klk.PobierzKomitetyIOkregiZPlikuJSON(ref Okregi);
                                 break;
                             default:
                                 Console.WriteLine("Wskazano nieprawidłową metodę pobrania danych. Spróbuj ponownie.");

@@ -99,6 +99,28 @@ namespace KalkulatorWyborczy.Tests
         }
 
         [Fact]
+        public void WczytanieZPlikowJSON()
+        {
+            string katalog = Aplikacja.NowyKatalog();
+            string okregi = Path.Combine(katalog, "okregi.json");
+            string komitety = Path.Combine(katalog, "komitety.json");
+            File.WriteAllText(okregi, "[{\"Numer\":1,\"Nazwa\":\"Kraków\",\"LiczbaMandatow\":5},{\"Numer\":2,\"Nazwa\":\"Tarnów\",\"LiczbaMandatow\":4}]");
+            File.WriteAllText(komitety, "[{\"Nazwa\":\"Alfa\",\"LiczbaGlosowPerOkreg\":{\"1\":5000,\"2\":2000}}," +
+                "{\"Nazwa\":\"Beta\",\"Koalicja\":true,\"LiczbaGlosowPerOkreg\":{\"1\":3000,\"2\":2500}}," +
+                "{\"Nazwa\":\"Gamma\",\"MniejszoscNarodowa\":true,\"LiczbaGlosowPerOkreg\":{\"1\":1000,\"2\":800}}]");
+
+            string nieznanyOkreg = Path.Combine(katalog, "nieznany.json");
+            File.WriteAllText(nieznanyOkreg, "[{\"Nazwa\":\"Alfa\",\"LiczbaGlosowPerOkreg\":{\"3\":100}}]");
+
+            string wyjscie = Aplikacja.Uruchom("3\n\n\n3\n\n\n5\n8\n\n1\n" + Koniec, okregi, nieznanyOkreg, okregi, komitety);
+
+            Assert.Contains("Nie można przypisywać głosów do nieistniejącego okręgu.", wyjscie);
+            Assert.Contains("Alfa: 48.95% (5 mandaty)", wyjscie);
+            Assert.Contains("Beta: 38.46% (4 mandaty)", wyjscie);
+            Assert.Contains("Gamma: 12.59% (0 mandaty)", wyjscie);
+        }
+
+        [Fact]
         public void ZapisWynikow()
         {
             string plik = Path.Combine(Aplikacja.NowyKatalog(), "wyniki.xlsx");
