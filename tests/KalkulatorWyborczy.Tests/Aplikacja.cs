@@ -1,4 +1,5 @@
 using System;
+using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
@@ -14,7 +15,7 @@ namespace KalkulatorWyborczy.Tests
     /// </summary>
     static class Aplikacja
     {
-        const string OknoPliku = "search --onlyvisible --name \"^(Open|Save As)$\"";
+        const string OknoPliku = "search --maxdepth 1 --onlyvisible --name \"^(Open|Save As)$\"";
 
         public static string NowyKatalog()
         {
@@ -45,9 +46,10 @@ namespace KalkulatorWyborczy.Tests
                 {
                     pisarz.Write(wejscie);
                 }
+                var odpowiedzianeOkna = new List<string>();
                 foreach (string sciezka in sciezkiDialogow)
                 {
-                    OdpowiedzDialogowi(sciezka);
+                    odpowiedzianeOkna.Add(OdpowiedzDialogowi(sciezka, odpowiedzianeOkna));
                 }
                 bool zakonczony = proces.WaitForExit(60000);
                 if (!zakonczony)
@@ -60,12 +62,18 @@ namespace KalkulatorWyborczy.Tests
         }
 
         /// <summary>
-        /// Czeka na okno "Open" albo "Save As", wpisuje w nie ścieżkę, zatwierdza Enterem i czeka,
-        /// aż okno zniknie.
+        /// Czeka na nowe okno "Open" albo "Save As", wpisuje w nie ścieżkę, zatwierdza Enterem i
+        /// czeka, aż okno zniknie. Mono zdejmuje zamknięte okno z ekranu dopiero przy następnym
+        /// oknie, więc te już obsłużone są pomijane; przycisk "Open" jest oknem głębiej.
         /// </summary>
-        static void OdpowiedzDialogowi(string sciezka)
+        static string OdpowiedzDialogowi(string sciezka, List<string> odpowiedzianeOkna)
         {
-            string okno = Xdotool(OknoPliku.Replace("search", "search --sync")).Split('\n')[0];
+            string okno = null;
+            for (int i = 0; i < 600 && okno == null; i++)
+            {
+                okno = Xdotool(OknoPliku).Split('\n').FirstOrDefault(o => o != "" && !odpowiedzianeOkna.Contains(o));
+                Thread.Sleep(100);
+            }
             Xdotool("windowfocus --sync " + okno);
             Xdotool("key ctrl+a");
             Xdotool("type \"" + sciezka + "\"");
@@ -74,6 +82,7 @@ namespace KalkulatorWyborczy.Tests
             {
                 Thread.Sleep(100);
             }
+            return okno;
         }
 
         static string Xdotool(string argumenty)
