@@ -20,6 +20,8 @@ namespace KalkulatorWyborczy
             {
                 var filePath = string.Empty;
                 var fileContent = string.Empty;
+                // A file that cannot be read is handed from the dialog thread to this one.
+                Exception bladOdczytu = null;
 
                 System.Console.WriteLine("Aby wczytać listę okręgów należy nacisnąć klawisz...");
                 System.Console.ReadLine();
@@ -39,12 +41,19 @@ namespace KalkulatorWyborczy
                             //Get the path of specified file
                             filePath = openFileDialog.FileName;
 
-                            //Read the contents of the file into a stream
-                            var fileStream = openFileDialog.OpenFile();
-
-                            using (StreamReader reader = new StreamReader(fileStream))
+                            try
                             {
-                                fileContent = reader.ReadToEnd();
+                                //Read the contents of the file into a stream
+                                var fileStream = openFileDialog.OpenFile();
+
+                                using (StreamReader reader = new StreamReader(fileStream))
+                                {
+                                    fileContent = reader.ReadToEnd();
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                bladOdczytu = e;
                             }
                         }
                     }
@@ -55,8 +64,12 @@ namespace KalkulatorWyborczy
                 th.SetApartmentState(System.Threading.ApartmentState.STA);
                 th.Start();
                 th.Join();
+                if (bladOdczytu != null)
+                    throw bladOdczytu;
 
                 listaOkregow = JsonConvert.DeserializeObject<List<Okreg>>(fileContent);
+                // Cancelling the next dialog must not leave the districts to be read as committees.
+                fileContent = string.Empty;
 
 
                 System.Console.WriteLine("Aby wczytać listę komitetów należy nacisnąć klawisz...");
@@ -76,12 +89,19 @@ namespace KalkulatorWyborczy
                             //Get the path of specified file
                             filePath = openFileDialog.FileName;
 
-                            //Read the contents of the file into a stream
-                            var fileStream = openFileDialog.OpenFile();
-
-                            using (StreamReader reader = new StreamReader(fileStream))
+                            try
                             {
-                                fileContent = reader.ReadToEnd();
+                                //Read the contents of the file into a stream
+                                var fileStream = openFileDialog.OpenFile();
+
+                                using (StreamReader reader = new StreamReader(fileStream))
+                                {
+                                    fileContent = reader.ReadToEnd();
+                                }
+                            }
+                            catch (Exception e)
+                            {
+                                bladOdczytu = e;
                             }
                         }
                     }
@@ -89,6 +109,8 @@ namespace KalkulatorWyborczy
                 th2.SetApartmentState(System.Threading.ApartmentState.STA);
                 th2.Start();
                 th2.Join();
+                if (bladOdczytu != null)
+                    throw bladOdczytu;
 
                 var listaKomitetow = JsonConvert.DeserializeObject<List<Komitet>>(fileContent);
                 return listaKomitetow;
@@ -536,8 +558,9 @@ namespace KalkulatorWyborczy
                                     }
                                 }
 
-                                // Pętla po mandatach
-                                for (int i = 0; i < okreg.LiczbaMandatow; i++)
+                                // Pętla po mandatach; where no committee passed the threshold
+                                // in this district, its seats stay unassigned.
+                                for (int i = 0; i < okreg.LiczbaMandatow && komitetyNadProgiemWyborczymDlaTegoOkregu.Any(); i++)
                                 {
                                     // Pobranie najlepszego komitetu dla danego mandatu dla danego okręgu
                                     var najwyzszyAktualnyIloraz = komitetyNadProgiemWyborczymDlaTegoOkregu.Max(x => x.LiczbaGlosowPerOkreg.FirstOrDefault(y => y.Key == okreg.Numer).Value / aktualneDzielnikiKomitetow[x]);

@@ -42,6 +42,7 @@ namespace KalkulatorWyborczy
                     wynikiWorksheet.Cells[1, 1].Value = "Okręg \\ Komitet";
                     wynikiWorksheet.Row(1).Style.Font.Bold = true;
 
+                    Exception bladZapisu = null;
                     Thread exportThread = new Thread(() =>
                     {
                         using (SaveFileDialog saveFileDialog = new SaveFileDialog())
@@ -53,13 +54,22 @@ namespace KalkulatorWyborczy
 
                             if (saveFileDialog.ShowDialog() == DialogResult.OK)
                             {
-                                package.SaveAs(new FileInfo(saveFileDialog.FileName));
+                                try
+                                {
+                                    package.SaveAs(new FileInfo(saveFileDialog.FileName));
+                                }
+                                catch (Exception ex)
+                                {
+                                    bladZapisu = ex;
+                                }
                             }
                         }
                     });
                     exportThread.SetApartmentState(ApartmentState.STA);
                     exportThread.Start();
                     exportThread.Join();
+                    if (bladZapisu != null)
+                        throw bladZapisu;
                 }
             }
             catch (Exception ex)
@@ -179,6 +189,7 @@ namespace KalkulatorWyborczy
                     worksheet2.Protection.AllowSelectLockedCells = false;
 
                     string filePath = null;
+                    Exception bladZapisu = null;
                     // SaveFileDialog needs a single-threaded apartment, so it runs on its own STA
                     // thread.
                     Thread exportThread = new Thread(() =>
@@ -194,9 +205,17 @@ namespace KalkulatorWyborczy
                             if (saveFileDialog.ShowDialog() == DialogResult.OK)
                             {
                                 // The save happens inside the thread while package is still open.
-                                // If the user cancels, nothing is written.
+                                // If the user cancels, nothing is written. A failed save is handed
+                                // to the calling thread, which throws it after Join.
                                 filePath = saveFileDialog.FileName;
-                                package.SaveAs(new FileInfo(filePath));
+                                try
+                                {
+                                    package.SaveAs(new FileInfo(filePath));
+                                }
+                                catch (Exception ex)
+                                {
+                                    bladZapisu = ex;
+                                }
                             }
                         }
                     });
@@ -205,6 +224,8 @@ namespace KalkulatorWyborczy
                     // Join blocks until the dialog closes, so the using block cannot dispose
                     // package before SaveAs.
                     exportThread.Join();
+                    if (bladZapisu != null)
+                        throw bladZapisu;
                 }
             }
             catch (Exception ex)

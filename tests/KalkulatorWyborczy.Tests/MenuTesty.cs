@@ -125,7 +125,10 @@ namespace KalkulatorWyborczy.Tests
         {
             string plik = Path.Combine(Aplikacja.NowyKatalog(), "wyniki.xlsx");
 
-            Aplikacja.Uruchom("1\n2\nAlfa\n\n\nBeta\n\n\n2\nKraków\n5\n6000\n4000\nTarnów\n4\n2000\n2500\n\n1\nT\n\n\n\n", plik);
+            // Po ponownych obliczeniach zapis w miejsce, do którego nie można pisać, kończy program
+            // komunikatem błędu.
+            string wyjscie = Aplikacja.Uruchom("1\n2\nAlfa\n\n\nBeta\n\n\n2\nKraków\n5\n6000\n4000\nTarnów\n4\n2000\n2500\n\n1\nT\nT\n\n1\nT\n", plik, "/proc/wyniki.xlsx");
+            Assert.Contains("Error saving file /proc/wyniki.xlsx", wyjscie);
 
             using (var paczka = new ExcelPackage(new FileInfo(plik)))
             {

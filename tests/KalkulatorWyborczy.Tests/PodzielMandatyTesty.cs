@@ -52,6 +52,13 @@ namespace KalkulatorWyborczy.Tests
             Assert.Equal(new[] { 0, 0 }, wynik[koalicja].Values);
             Assert.Equal(new[] { 0, 5 }, wynik[mniejszosc].Values);
 
+            // Z progiem 5% dla mniejszości w okręgu 2 nikt nie przechodzi progu: jego mandaty zostają
+            // nieprzydzielone.
+            wynik = new KalkulatorModule().PodzielMandaty(komitety, okregi, "1", 0.05M, 0.08M, 0.05M);
+
+            Assert.Equal(new[] { 5, 0 }, wynik[a].Values);
+            Assert.All(komitety, k => Assert.Equal(0, wynik[k][okregi[1]]));
+
             wynik = new KalkulatorModule().PodzielMandaty(komitety, okregi, "1", 0.9M, 0.9M, 0.9M);
 
             Assert.All(komitety, k => Assert.Empty(wynik[k]));
