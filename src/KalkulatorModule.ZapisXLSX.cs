@@ -154,7 +154,7 @@ namespace KalkulatorWyborczy
                     worksheet2.Row(row).Height = 100;
                     // Distinct keeps a committee that appears more than once from being counted
                     // twice. Decimal keeps the percentages below from losing their fraction.
-                    decimal liczbaGlosowaw = podzialMandatow.Select(x=>x.Key).Distinct().Sum(x=>x.LiczbaGlosowPerOkreg.Values.Sum());
+                    decimal liczbaGlosowOgolem = podzialMandatow.Select(x=>x.Key).Distinct().Sum(x=>x.LiczbaGlosowPerOkreg.Values.Sum());
                     foreach (var liczbaMandatowPerKomitet in podzialMandatow)
                     {
                         row = 1;
@@ -178,7 +178,7 @@ namespace KalkulatorWyborczy
                         worksheet2.Cells[row, 2].Value = "SUMA";
                         // This is the share of the nationwide vote total over every district. For
                         // example, 5000 of 20000 gives 25.00.
-                        worksheet2.Cells[row, nextColumn].Value = Math.Round(liczbaMandatowPerKomitet.Key.LiczbaGlosowPerOkreg.Values.Sum() / liczbaGlosowaw * 100, 2);
+                        worksheet2.Cells[row, nextColumn].Value = Math.Round(liczbaMandatowPerKomitet.Key.LiczbaGlosowPerOkreg.Values.Sum() / liczbaGlosowOgolem * 100, 2);
                         worksheet2.Column(nextColumn++).Width = 17.5;
                     }
                     worksheet2.Cells[1, 1, row, nextColumn - 1].Style.WrapText = true;

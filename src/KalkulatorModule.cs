@@ -567,8 +567,8 @@ namespace KalkulatorWyborczy
                                     // On equal quotients the first committee in the list wins,
                                     // which is the one with more votes in the district, or the
                                     // earlier one in input order.
-                                    var komitetZNajwyzszymAktualnymIlorazemLubKtorywyleluje = komitetyNadProgiemWyborczymDlaTegoOkregu.FirstOrDefault(x => x.LiczbaGlosowPerOkreg.FirstOrDefault(y => y.Key == okreg.Numer).Value / aktualneDzielnikiKomitetow[x] == najwyzszyAktualnyIloraz);
-                                    wynik[komitetZNajwyzszymAktualnymIlorazemLubKtorywyleluje][okreg]++;
+                                    var komitetZNajwyzszymAktualnymIlorazem = komitetyNadProgiemWyborczymDlaTegoOkregu.FirstOrDefault(x => x.LiczbaGlosowPerOkreg.FirstOrDefault(y => y.Key == okreg.Numer).Value / aktualneDzielnikiKomitetow[x] == najwyzszyAktualnyIloraz);
+                                    wynik[komitetZNajwyzszymAktualnymIlorazem][okreg]++;
 
                                     switch (metoda)
                                     {
@@ -576,14 +576,14 @@ namespace KalkulatorWyborczy
                                             // Method 1 gives divisors 1, 2, 3, … For example, with
                                             // 100 and 60 votes and 3 seats, the quotients 100, 60,
                                             // 50 give the seats to A, B, A.
-                                            aktualneDzielnikiKomitetow[komitetZNajwyzszymAktualnymIlorazemLubKtorywyleluje]++;
+                                            aktualneDzielnikiKomitetow[komitetZNajwyzszymAktualnymIlorazem]++;
                                             break;
                                         case "2":
                                         case "3":
                                             // Truncate removes the fraction only after the first
                                             // step of method 3. For method 2 the divisors simply
                                             // go 1, 3, 5, …
-                                            aktualneDzielnikiKomitetow[komitetZNajwyzszymAktualnymIlorazemLubKtorywyleluje] = Math.Truncate(aktualneDzielnikiKomitetow[komitetZNajwyzszymAktualnymIlorazemLubKtorywyleluje] + 2);
+                                            aktualneDzielnikiKomitetow[komitetZNajwyzszymAktualnymIlorazem] = Math.Truncate(aktualneDzielnikiKomitetow[komitetZNajwyzszymAktualnymIlorazem] + 2);
                                             break;
                                     }
                                 }
@@ -593,7 +593,7 @@ namespace KalkulatorWyborczy
                                 // Each committee's quota is the district's seats times its votes
                                 // over the votes here of all committees over the threshold.
                                 var sumaGlosowWOkregu = komitetyNadProgiemWyborczymDlaTegoOkregu.Sum(x => x.LiczbaGlosowPerOkreg.FirstOrDefault(y => y.Key == okreg.Numer).Value);
-                                var ilorazyD21 = komitetyNadProgiemWyborczymDlaTegoOkregu.ToDictionary(x => x, x => x.LiczbaGlosowPerOkreg.FirstOrDefault(y => y.Key == okreg.Numer).Value * okreg.LiczbaMandatow / sumaGlosowWOkregu);
+                                var ilorazy = komitetyNadProgiemWyborczymDlaTegoOkregu.ToDictionary(x => x, x => x.LiczbaGlosowPerOkreg.FirstOrDefault(y => y.Key == okreg.Numer).Value * okreg.LiczbaMandatow / sumaGlosowWOkregu);
 
                                 // This counts down as integer parts are assigned. What is left
                                 // goes to the largest fractional parts.
@@ -603,7 +603,7 @@ namespace KalkulatorWyborczy
                                 // Przydzielenie mandatów według części całkowitej ilorazu
                                 foreach (var komitet in komitetyNadProgiemWyborczymDlaTegoOkregu)
                                 {
-                                    wynik[komitet][okreg] = (int)Math.Floor(ilorazyD21[komitet]);
+                                    wynik[komitet][okreg] = (int)Math.Floor(ilorazy[komitet]);
 
                                     liczbaMandatowDoPodzialu -= wynik[komitet][okreg];
                                 }
@@ -615,7 +615,7 @@ namespace KalkulatorWyborczy
                                     // Take limits this to the seats still left. If the count is
                                     // not positive, Take returns no items and nothing more is
                                     // assigned.
-                                    foreach (var komitet in ilorazyD21.OrderByDescending(x => x.Value - Math.Floor(x.Value)).Take(liczbaMandatowDoPodzialu).Select(x => x.Key).ToList())
+                                    foreach (var komitet in ilorazy.OrderByDescending(x => x.Value - Math.Floor(x.Value)).Take(liczbaMandatowDoPodzialu).Select(x => x.Key).ToList())
                                     {
                                         wynik[komitet][okreg]++;
                                     }

@@ -197,12 +197,12 @@ namespace KalkulatorWyborczy
                             // Only committees with votes recorded in this district are listed, so
                             // indexing LiczbaGlosowPerOkreg by okreg.Numer below always finds a
                             // key.
-                            List<Komitet> KomitetyWSektorze = Komitety.Where(x => x.LiczbaGlosowPerOkreg.Any(y => y.Key == okreg.Numer)).OrderByDescending(x => x.LiczbaGlosowPerOkreg[okreg.Numer]).ToList();
-                            foreach (Komitet komitet in KomitetyWSektorze)
+                            List<Komitet> KomitetyWOkregu = Komitety.Where(x => x.LiczbaGlosowPerOkreg.Any(y => y.Key == okreg.Numer)).OrderByDescending(x => x.LiczbaGlosowPerOkreg[okreg.Numer]).ToList();
+                            foreach (Komitet komitet in KomitetyWOkregu)
                             {
                                 // This is the share of the district's vote, for example 300 of
                                 // 1200 votes gives 25.00%, rounded to two decimals.
-                                Console.WriteLine($"{komitet.Nazwa}: {Math.Round(((komitet.LiczbaGlosowPerOkreg[okreg.Numer] / KomitetyWSektorze.Sum(x => x.LiczbaGlosowPerOkreg[okreg.Numer])) * 100M), 2)}% ({podzialMandatow[komitet][okreg]} mandaty)");
+                                Console.WriteLine($"{komitet.Nazwa}: {Math.Round(((komitet.LiczbaGlosowPerOkreg[okreg.Numer] / KomitetyWOkregu.Sum(x => x.LiczbaGlosowPerOkreg[okreg.Numer])) * 100M), 2)}% ({podzialMandatow[komitet][okreg]} mandaty)");
                             }
                             Console.WriteLine("");
                         }
