@@ -18,7 +18,6 @@ namespace KalkulatorWyborczy
         {
             try
             {
-                var filePath = string.Empty;
                 var fileContent = string.Empty;
                 // A file that cannot be read is handed from the dialog thread to this one.
                 Exception bladOdczytu = null;
@@ -38,9 +37,6 @@ namespace KalkulatorWyborczy
 
                         if (openFileDialog.ShowDialog() == DialogResult.OK)
                         {
-                            //Get the path of specified file
-                            filePath = openFileDialog.FileName;
-
                             try
                             {
                                 //Read the contents of the file into a stream
@@ -86,9 +82,6 @@ namespace KalkulatorWyborczy
 
                         if (openFileDialog.ShowDialog() == DialogResult.OK)
                         {
-                            //Get the path of specified file
-                            filePath = openFileDialog.FileName;
-
                             try
                             {
                                 //Read the contents of the file into a stream
@@ -143,7 +136,6 @@ namespace KalkulatorWyborczy
             try
             {
                 var filePath = string.Empty;
-                var fileContent = string.Empty;
 
                 System.Console.WriteLine("Aby wczytać plik z danymi należy nacisnąć klawisz...");
                 System.Console.ReadLine();
@@ -176,7 +168,6 @@ namespace KalkulatorWyborczy
                     ExcelWorksheet wynikiWorksheet = null;
 
                     var i = 1;
-                    int j = 1;
                     int totalRows;
                     try
                     {
@@ -197,7 +188,7 @@ namespace KalkulatorWyborczy
                     {
                         //Pobranie liczby mandatów do podziału dla każdego z okręgów
 
-                        totalRows = 100 + j;
+                        totalRows = 101;
                         i = 3;
                         for (int row = 2; row <= totalRows; row++)
                         {
@@ -240,11 +231,10 @@ namespace KalkulatorWyborczy
 
                         // Committees are read from rows 2 to 31 of "Komitety", and the same count
                         // bounds the columns checked in "Wyniki".
-                        var totalKomitetRows = 30 + j;
+                        var totalKomitetRows = 31;
                         i = 4;
                         var totalOkregRows = totalRows;
 
-                        var totalKomitetCols = totalKomitetRows;
                         for (int row = 2; row <= totalKomitetRows; row++)
                         {
                             // The committee row is read only if "Wyniki" has some value in the
@@ -274,7 +264,7 @@ namespace KalkulatorWyborczy
                                 // "Okręgi".
                                 for (int kol = 2; kol <= totalOkregRows; kol++)
                                 {
-                                    var okreg = Convert.ToInt32((kol - 1).ToString());
+                                    var okreg = kol - 1;
                                     // Spaces are removed so grouped numbers like "12 345" parse.
                                     // decimal.Parse uses the current culture.
                                     var liczbaGlosow = wynikiWorksheet.Cells[kol, row].Value?.ToString().Replace(" ", "");

@@ -52,8 +52,6 @@ namespace KalkulatorWyborczy
                                 // validating anything.
                                 continue;
                         }
-                        string jsonOkregi = Newtonsoft.Json.JsonConvert.SerializeObject(Okregi);
-                        string jsonKomitety = Newtonsoft.Json.JsonConvert.SerializeObject(Komitety);
                         // These checks run in order and each throws on the first problem it finds:
                         // a district with zero seats, votes for an unknown district, a district no
                         // committee ran in, and a district whose vote total is 0.
