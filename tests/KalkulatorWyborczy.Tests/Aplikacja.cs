@@ -36,12 +36,16 @@ namespace KalkulatorWyborczy.Tests
                 UseShellExecute = false,
                 RedirectStandardInput = true,
                 RedirectStandardOutput = true,
+                RedirectStandardError = true,
                 StandardOutputEncoding = Encoding.UTF8
             };
             start.EnvironmentVariables["LC_ALL"] = "C.UTF-8";
             using (var proces = Process.Start(start))
             {
                 var wyjscie = proces.StandardOutput.ReadToEndAsync();
+                // Odziedziczony błąd standardowy procesu testów potrafi zakończyć program przy
+                // pierwszym oknie; zbierany tu, trafia do zwracanego wyjścia.
+                var bledy = proces.StandardError.ReadToEndAsync();
                 using (var pisarz = new StreamWriter(proces.StandardInput.BaseStream, new UTF8Encoding(false)))
                 {
                     pisarz.Write(wejscie);
@@ -57,7 +61,7 @@ namespace KalkulatorWyborczy.Tests
                     proces.Kill();
                 }
                 Assert.True(zakonczony, "Program nie zakończył się: " + wyjscie.Result);
-                return wyjscie.Result;
+                return wyjscie.Result + bledy.Result;
             }
         }
 
